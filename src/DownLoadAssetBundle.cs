@@ -70,6 +70,16 @@ namespace dornebex
                         thread.Start();
                 }
 
+                static long GetLength( string url )
+                {
+                        HttpWebRequest http = WebRequest.Create( url ) as HttpWebRequest;
+                        http.Method = "HEAD";
+                        using ( WebResponse response = http.GetResponse() )
+                        {
+                                return response.ContentLength;
+                        }
+                }
+
                 public static void Close()
                 {
                         isStop = true;
@@ -87,15 +97,14 @@ namespace dornebex
                         string name = "";
                         for ( int i = path.Length - 1; i >= 0; i-- )
                         {
-                                name += path[i].ToString();
-
                                 if ( path[i].Equals( '/' ) )
                                 {
                                         break;
                                 }
+                                name += path[i].ToString();
                         }
                         string fileName = "";
-                        for ( int i = name.Length - 2; i >= 0; i-- )
+                        for ( int i = name.Length - 1; i >= 0; i-- )
                         {
                                 fileName += name[i].ToString();
                         }
