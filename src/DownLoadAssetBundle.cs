@@ -21,7 +21,7 @@ namespace dornebex
                         progress = 0;
                         thread = new Thread( () =>
                         {
-                                FileStream fs = new FileStream( savePath, FileMode.OpenOrCreate, FileAccess.Write );
+                                using FileStream fs = new FileStream( savePath, FileMode.OpenOrCreate, FileAccess.Write );
 
                                 //当前数据的断点
                                 long cLength = fs.Length;
@@ -33,8 +33,8 @@ namespace dornebex
                                 {
                                         fs.Seek( cLength, SeekOrigin.Begin );
                                         HttpWebRequest http = WebRequest.Create( url ) as HttpWebRequest;
-                                        http.AddRange( ( int ) cLength );
-                                        System.IO.Stream stream = http.GetResponse().GetResponseStream();
+                                        http.AddRange( cLength );
+                                        using System.IO.Stream stream = http.GetResponse().GetResponseStream();
 
                                         byte[] b = new byte[1024];
                                         int i = stream.Read( b, 0, b.Length );
