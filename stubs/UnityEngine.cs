@@ -11,8 +11,6 @@ namespace UnityEngine
 
                 public static T Instantiate<T>( T original ) where T : Object
                 {
-                        if ( original == null )
-                                throw new ArgumentException( "original is null" );
                         T clone = ( T ) original.MemberwiseClone();
                         clone.name = original.name + "(Clone)";
                         return clone;
@@ -27,7 +25,7 @@ namespace UnityEngine
         {
         }
 
-        public class AssetBundle : Object
+        public class AssetBundle
         {
                 string[] assetNames;
 
