@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 using System;
@@ -34,7 +33,7 @@ namespace dornebex
                                         fs.Seek( cLength, SeekOrigin.Begin );
                                         HttpWebRequest http = WebRequest.Create( url ) as HttpWebRequest;
                                         http.AddRange( cLength );
-                                        using System.IO.Stream stream = http.GetResponse().GetResponseStream();
+                                        using Stream stream = http.GetResponse().GetResponseStream();
 
                                         byte[] b = new byte[1024];
                                         int i = stream.Read( b, 0, b.Length );
@@ -44,7 +43,7 @@ namespace dornebex
                                                         break;
                                                 fs.Write( b, 0, i );
                                                 cLength += i;
-                                                progress = ( float ) cLength / ( float ) lLength;
+                                                progress = ( float ) cLength / lLength;
                                                 i = stream.Read( b, 0, b.Length );
                                         }
                                         stream.Close();
