@@ -31,8 +31,6 @@ namespace UnityEngine
 
                 public static AssetBundle LoadFromFile( string path )
                 {
-                        if ( !File.Exists( path ) )
-                                return null;
                         return new AssetBundle { assetNames = File.ReadAllLines( path ) };
                 }
 
